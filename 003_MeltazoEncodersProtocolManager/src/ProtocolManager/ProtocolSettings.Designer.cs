@@ -1,0 +1,6 @@
+namespace ProtocolManager {
+    partial class ProtocolSettings {
+        public ProtocolSettings() {
+        }
+    }
+}
