@@ -49,7 +49,7 @@ namespace Meltazo.Encoders.UsbDongle
             // Set the command to request the software version.
             byte[] command = new byte[]
             {
-                (byte)(UsbCommandRegisters.ReadDonglePicSoftwareVersion)        
+                (byte)(SerialFrameCommand.ReadPicVersion)        
             };
 
             // Get the version of the PIC software.
@@ -87,7 +87,7 @@ namespace Meltazo.Encoders.UsbDongle
             // Set the command to request the dongle variant.
             byte[] command =
             {
-                (byte)(UsbCommandRegisters.ReadDongleVariant)          
+                (byte)(SerialFrameCommand.ReadDongleVariant)          
             };
 
             // Get the variant ID from the USB dongle.
@@ -126,7 +126,7 @@ namespace Meltazo.Encoders.UsbDongle
             // Set the command to request the power supply voltage.
             byte[] command =
             {
-                (byte)(UsbCommandRegisters.ReadSupplyVoltage)        
+                (byte)(SerialFrameCommand.ReadPowerSupplyVoltage)        
             };
 
             // Get the voltage adc reading from the USB dongle.
@@ -162,7 +162,7 @@ namespace Meltazo.Encoders.UsbDongle
             // Set the command to set the Led colour.
             byte[] command =
             {
-                (byte)(UsbCommandRegisters.SetDongleLedColor),
+                (byte)(SerialFrameCommand.SetLedColor),
                 (byte)((int)color | SetLedColorMask)
             };
 
@@ -182,7 +182,7 @@ namespace Meltazo.Encoders.UsbDongle
             // Set the command to set the Led to blank (off).
             byte[] command =
             {
-                (byte)(UsbCommandRegisters.SetDongleLedColor),
+                (byte)(SerialFrameCommand.SetLedColor),
                 0
             };
 

@@ -41,7 +41,7 @@ namespace Meltazo.Encoders.UsbDongle
             //command string
             command = new byte[]
             {
-                (byte)(UsbCommandRegisters.ReadReferenceMarkflag)            
+                (byte)(SerialFrameCommand.ReadRefMarkFlag)            
             };
 
             success = streamLoader.LoadStreamingCommand(command);
@@ -60,7 +60,7 @@ namespace Meltazo.Encoders.UsbDongle
             //command string
             command = new byte[]
             {
-                (byte)(UsbCommandRegisters.ReadLimitflags)            
+                (byte)(SerialFrameCommand.ReadLimitFlags)            
             };
 
             success = streamLoader.LoadStreamingCommand(command);
@@ -79,7 +79,7 @@ namespace Meltazo.Encoders.UsbDongle
             //command string
             command = new byte[]
             {
-                (byte)(UsbCommandRegisters.ReadSupplyVoltage)            
+                (byte)(SerialFrameCommand.ReadPowerSupplyVoltage)            
             };
 
             success = streamLoader.LoadStreamingCommand(command);
@@ -96,17 +96,17 @@ namespace Meltazo.Encoders.UsbDongle
             {
                 switch ((SerialFrameCommand)data[0])
                 {
-                    case SerialFrameCommand.ReadReferenceMarkflag:
+                    case SerialFrameCommand.ReadRefMarkFlag:
                         {
                             UpdataUIStreaming(this, new StreamDataValue(StreamData.RefMarkFlag, data[1]));
                             break;
                         }
-                    case SerialFrameCommand.ReadLimitflags:
+                    case SerialFrameCommand.ReadLimitFlags:
                         {
                             UpdataUIStreaming(this, new StreamDataValue(StreamData.LimitFlags, data[1]));
                             break;
                         }
-                    case SerialFrameCommand.ReadSupplyVoltage:
+                    case SerialFrameCommand.ReadPowerSupplyVoltage:
                         {
                             int tmp = 0;
                             tmp = data[1];

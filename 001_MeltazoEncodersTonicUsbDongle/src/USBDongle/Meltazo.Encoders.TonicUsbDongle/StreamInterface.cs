@@ -30,8 +30,8 @@ namespace Meltazo.Encoders.UsbDongle
         /// <returns>true if success, false if not</returns>
         public bool LoadCordicRadiusForStreaming()
         {
-            bool success = ReadFPGARegiseterStreamCommand((byte)FPGAEEPROMRegisterMap.CORDICRadiusLowerByteRegisterMap);
-            bool success1 = ReadFPGARegiseterStreamCommand((byte)FPGAEEPROMRegisterMap.CORDICRadiusUpperByteRegisterMap);
+            bool success = ReadFPGARegiseterStreamCommand((byte)FPGAEEPROMRegisterMap.CordicRadiusMSB);
+            bool success1 = ReadFPGARegiseterStreamCommand((byte)FPGAEEPROMRegisterMap.CordicAngleAndRadiusLSBs);
             return success && success1;
         }
 
@@ -41,7 +41,7 @@ namespace Meltazo.Encoders.UsbDongle
         /// <returns>true if success, false if not</returns>
         public bool LoadRefMarkPhasingForStreaming()
         {
-            bool success = ReadFPGARegiseterStreamCommand((byte)FPGAEEPROMRegisterMap.ReferenceMarkPhasingRegisterMap);
+            bool success = ReadFPGARegiseterStreamCommand((byte)FPGAEEPROMRegisterMap.StartThenEndOfRefMarkPhasing);
             return success;
         }
 
@@ -51,7 +51,7 @@ namespace Meltazo.Encoders.UsbDongle
         /// <returns>true if success, false if not</returns>
         public bool LoadRefmarkInfoforStreaming()
         {
-            bool success = ReadFPGARegiseterStreamCommand((byte)FPGAEEPROMRegisterMap.Flags);
+            bool success = ReadFPGARegiseterStreamCommand((byte)FPGAEEPROMRegisterMap.QuadrantNumberAndRMLedPhasingColour);
             return success;
         }
 
@@ -61,7 +61,7 @@ namespace Meltazo.Encoders.UsbDongle
         /// <returns>true if success, false if not</returns>
         public bool LoadErrorRegisterForStreaming()
         {
-            bool success = ReadFPGARegiseterStreamCommand((byte)FPGAEEPROMRegisterMap.ErrorRegisterMap);
+            bool success = ReadFPGARegiseterStreamCommand((byte)FPGAEEPROMRegisterMap.ErrorStatus);
             return success;
         }
 
@@ -74,7 +74,7 @@ namespace Meltazo.Encoders.UsbDongle
             byte[] command;
             bool success = false;
 
-            command = CreateReadLinCommand((byte)SwiftLinRegisters.VXADCRdRegisterMap, (byte)SwiftLinRegisters.VXADCRdCount);
+            command = CreateReadLinCommand(ReadVXInputFrameID, (byte)LinDataFieldLength.ThreeByte);
             command = linBus.CreateReadLinFrame(command);
 
             success = streamLoader.LoadStreamingCommand(command);
@@ -97,12 +97,12 @@ namespace Meltazo.Encoders.UsbDongle
                 {
                     switch ((FPGAEEPROMRegisterMap)(data[1] / 2))
                     {
-                        case FPGAEEPROMRegisterMap.CORDICRadiusLowerByteRegisterMap:
+                        case FPGAEEPROMRegisterMap.CordicRadiusMSB:
                             {
                                 currentCordicRadius = (int)data[2] * 16; //shift up by 4 bits
                                 break;
                             }
-                        case FPGAEEPROMRegisterMap.CORDICRadiusUpperByteRegisterMap:
+                        case FPGAEEPROMRegisterMap.CordicAngleAndRadiusLSBs:
                             {
                                 int temp1 = 0;
                                 temp1 = (int)data[2] & 0xf;  //get the bottom 4 bits of cordic radius
@@ -116,7 +116,7 @@ namespace Meltazo.Encoders.UsbDongle
                                 break;
                             }
                         //the RM within is the one being used for the human interface.
-                        case FPGAEEPROMRegisterMap.ReferenceMarkPhasingRegisterMap:
+                        case FPGAEEPROMRegisterMap.StartThenEndOfRefMarkPhasing:
                             {
                                 refmarkPhaseStart = (int)((data[2] & 0xf0) >> 4);
                                 refmarkPhaseEnd = (int)(data[2] & 0xf);
@@ -126,7 +126,7 @@ namespace Meltazo.Encoders.UsbDongle
                                 }
                                 if (gotNewRefmark)
                                 {
-                                    if (headDirection == EncoderDirection.Reverse)
+                                    if (headDirection == EncoderDirection.Backwards)
                                     {
                                         UpdataUIStreaming(this, new StreamDataValue(StreamData.StartRefMarkPhase, refmarkPhaseStart));
                                         UpdataUIStreaming(this, new StreamDataValue(StreamData.EndRefMarkPhase, refmarkPhaseEnd));
@@ -146,16 +146,16 @@ namespace Meltazo.Encoders.UsbDongle
 
                                 break;
                             }
-                         case FPGAEEPROMRegisterMap.Flags:
+                         case FPGAEEPROMRegisterMap.QuadrantNumberAndRMLedPhasingColour:
                             {
-                                headDirection = EncoderDirection.Forward;
+                                headDirection = EncoderDirection.Forwards;
                                 if ((data[2] & 128) == 128)
                                 {
-                                    headDirection = EncoderDirection.Reverse;
+                                    headDirection = EncoderDirection.Backwards;
                                 }
                                 break;
                             }
-                        case FPGAEEPROMRegisterMap.ErrorRegisterMap:
+                        case FPGAEEPROMRegisterMap.ErrorStatus:
                             {
                                 UpdataUIStreaming(this, new StreamDataValue(StreamData.ErrorStatus, data[2]));
                                 break;
@@ -276,13 +276,13 @@ namespace Meltazo.Encoders.UsbDongle
 
 
             byte data = (byte)(FPGARegister * 2);
-            command = CreateWriteLinCommand((byte)SwiftLinRegisters.IndirectAddressRegisterMap, data);
+            command = CreateWriteLinCommand(ReadFPGARegisterFrameID, data);
             command = linBus.CreateWriteLinFrame(command);
             success = streamLoader.LoadStreamingCommand(command);
             if (success == true)
             {
                 // Create Lin command and frame used to read encoder head register.
-                command = CreateReadLinCommand((byte)SwiftLinRegisters.IndirectDataRegisterMap, (byte)SwiftLinRegisters.IndirectDataCount);
+                command = CreateReadLinCommand(GetRequestedFPGADataFrameID, (byte)LinDataFieldLength.ThreeByte);
                 command = linBus.CreateReadLinFrame(command);
 
                 // Load the streaming command.
@@ -299,7 +299,7 @@ namespace Meltazo.Encoders.UsbDongle
             int local_endAngle = endAngle;
 
             // Swap start angle and end angle when moving forward.
-            if (direction == EncoderDirection.Forward)
+            if (direction == EncoderDirection.Forwards)
             {
                 local_startAngle = endAngle;
                 local_endAngle = startAngle;
@@ -337,7 +337,7 @@ namespace Meltazo.Encoders.UsbDongle
             int centreAngle = 0;
 
             // if reverse, add half the width to the start, otherwise add it to the end.
-            if (direction == EncoderDirection.Reverse)
+            if (direction == EncoderDirection.Backwards)
             {
                 centreAngle = (startAngle + rmWidth / 2) % MinRefMarkSpreadDefault;
             }

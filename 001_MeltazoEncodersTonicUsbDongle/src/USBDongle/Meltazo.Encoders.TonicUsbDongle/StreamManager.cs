@@ -25,6 +25,7 @@ namespace Meltazo.Encoders.UsbDongle
         private SerialComs serialComs;
         private StreamLoader streamLoader;
         private StreamDongle streamDongle;        
+        private StreamInterface streamInterface;
         private volatile bool closeMonitorThread;        
         private Thread portMonitorThread;
         private bool isThreadRunning;

@@ -165,6 +165,13 @@ namespace Meltazo.Encoders.Swift
         Unknown = 100000
     }
 
+    public enum LinDataFieldLength
+    {
+        TwoByte = 0x02,
+        ThreeByte = 0x03,
+        SevenByte = 0x07
+    }
+
     public enum MemoryArea
     {
         FGPA = 0x00,

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using static Meltazo.Encoders.Swift.Swift;
 
 namespace Meltazo.Encoders.Swift
 {
