@@ -84,7 +84,6 @@ namespace Meltazo.Encoders.ProtocolManager
 			{
 				//wait until its been disposed
 			}
-			disposed = false;
 			Monitor.Enter(writeLock);
 				//check for the accuracy of the serial port name, do not open on exception
 				//as some PC's may have internal usage of the serial ports, and we wish to avoid them
@@ -106,6 +105,7 @@ namespace Meltazo.Encoders.ProtocolManager
 							ProtocolSettings.Default.SerialPortBaudRate,
 							ProtocolSettings.Default.Parity,
 							ProtocolSettings.Default.DataBits);
+						disposed = false;
 						serialPort.ReadTimeout= ProtocolSettings.Default.WaitCheckReadInMilliseconds;
 						try
 						{

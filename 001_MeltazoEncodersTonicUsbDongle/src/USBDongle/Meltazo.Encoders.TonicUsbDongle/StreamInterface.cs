@@ -138,6 +138,12 @@ namespace Meltazo.Encoders.UsbDongle
        
                                     }
                                     gotNewRefmark = false;
+                                    // The phases are 4 bit (0..15), the width and centre work in degrees.
+                                    int startAngle = refmarkPhaseStart * MinRefMarkSpreadDefault / 16;
+                                    int endAngle = refmarkPhaseEnd * MinRefMarkSpreadDefault / 16;
+                                    int refmarkWidth = CalculateRMWidth(headDirection, startAngle, endAngle);
+                                    refmarkCentreAngle = CalculateRefMarkCentreAngle(headDirection, startAngle, endAngle, refmarkWidth);
+                                    gotFirstValidRefMark = true;
                                     // Update internal state for next time around.
                                     previousRefmarkCentreAngle = refmarkCentreAngle;
                                     previousRefmarkEndAngle = refmarkPhaseEnd;
