@@ -40,6 +40,7 @@ namespace DongleStandIn
         private readonly int slave;
         private readonly string portName;
         private readonly string slaveName;
+        private readonly byte[] rawSettings = new byte[256];
 
         /// <summary>
         /// Opens a pseudo-terminal and links portName to its slave.
@@ -56,10 +57,9 @@ namespace DongleStandIn
 
             // Keep the slave open here too, else a client's close ends the master with EIO.
             slave = open(slaveName, ReadWrite | NoControllingTerminal);
-            byte[] termios = new byte[256];
-            tcgetattr(slave, termios);
-            cfmakeraw(termios);
-            tcsetattr(slave, 0, termios);
+            tcgetattr(slave, rawSettings);
+            cfmakeraw(rawSettings);
+            tcsetattr(slave, 0, rawSettings);
 
             File.Delete(portName);
             File.CreateSymbolicLink(portName, slaveName);
@@ -77,6 +77,10 @@ namespace DongleStandIn
             {
                 count = (int)Math.Max(0, read(master, buffer, buffer.Length));
             }
+
+            // A pty drops the even parity that SerialComs asks for, and glibc refuses a tcsetattr that then
+            // changes nothing: so put the slave back to these settings, that the next open changes them again.
+            tcsetattr(slave, 0, rawSettings);
 
             return count;
         }
