@@ -26,7 +26,7 @@ namespace Meltazo.Encoders.Tests
             Lin = new LinBus(Serial);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Serial.CloseComms();
             Dongle.Dispose();
@@ -37,7 +37,12 @@ namespace Meltazo.Encoders.Tests
         /// </summary>
         protected static void WaitFor(Func<bool> condition)
         {
-            Assert.True(SpinWait.SpinUntil(condition, 2000));
+            DateTime end = DateTime.Now.AddSeconds(2);
+            while (!condition() && DateTime.Now < end)
+            {
+                Thread.Sleep(5);
+            }
+            Assert.True(condition());
         }
     }
 }
