@@ -20,7 +20,7 @@ if [ "${1:-}" = "--stand-in" ]; then
   rm -f "$DONGLE_PORT"
   dotnet "$here/DongleStandIn/bin/Debug/net10.0/DongleStandIn.dll" "$DONGLE_PORT" &
   standIn=$!
-  trap 'kill $standIn; wait $standIn' EXIT
+  trap 'kill $standIn; wait $standIn || true' EXIT
   for i in $(seq 100); do [ -e "$DONGLE_PORT" ] && break; sleep 0.1; done
 fi
 "$@"
