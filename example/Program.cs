@@ -35,10 +35,11 @@ namespace Meltazo.Encoders.Example
             readhead.GetEEPROMSecurityFlag(ref config.SecurityFlag);
             dongle.GetPicSoftwareVersion(out config.DonglePicSoftwareVersion);
             dongle.GetDongleVariant(out config.DongleHardwareVariant, out config.DongleSoftwareVariant);
-            foreach (System.Reflection.FieldInfo field in typeof(SystemConfig).GetFields())
-            {
-                Console.WriteLine("{0}: {1}", field.Name, field.GetValue(config));
-            }
+            Console.WriteLine("Readhead serial: {0}, type: {1}", config.DeviceSerial, config.AttacthedDevice);
+            Console.WriteLine("Readhead hardware: {0}, FPGA firmware: {1} version {2}", config.DeviceHardwareVariant, config.DeviceFPGAFirmwareVariant, config.DeviceFPGAFirmwareVersion);
+            Console.WriteLine("Readhead PIC software: version {0} variant {1}", config.DevicePicSoftwareVersion, config.DevicePicSoftwareVariant);
+            Console.WriteLine("Readhead EEPROM: {0}", config.SecurityFlag);
+            Console.WriteLine("Dongle PIC software: {0}, hardware: {1}, software: {2}", config.DonglePicSoftwareVersion, config.DongleHardwareVariant, config.DongleSoftwareVariant);
 
             double supplyVoltage = 0;
             dongle.GetPowerSupplyVoltage(out supplyVoltage);

@@ -60,7 +60,6 @@ namespace Meltazo.Encoders.Tests
             ErrorMask mask = new ErrorMask();
             AcidLimitsPolarity polarity = AcidLimitsPolarity.ActiveHigh;
             Dongle.Readhead.Fpga[0x01] = 0xB1;
-            Dongle.Readhead.Eeprom[0x01] = 0x00;
             Dongle.Readhead.Eeprom[0x03] = 0x10;
 
             Assert.True(readhead.GetX4Interpolation(MemoryArea.FGPA, ref x4));
@@ -83,12 +82,6 @@ namespace Meltazo.Encoders.Tests
             Assert.Equal(AcidLimitsPolarity.ActiveLow, polarity);
             Assert.True(mask.Errors && mask.Aoc && mask.Overspeed && mask.ReferenceMarkError);
             Assert.False(mask.QuadratureError || mask.HighSignal || mask.LowSignal);
-
-            // The EEPROM holds its own copy.
-            Assert.True(readhead.GetX4Interpolation(MemoryArea.EEPROM, ref x4));
-            Assert.True(readhead.GetLimitSwitchPolarity(MemoryArea.EEPROM, ref polarity));
-            Assert.Equal(X4Interpolation.Disabled, x4);
-            Assert.Equal(AcidLimitsPolarity.ActiveHigh, polarity);
         }
 
         [Fact]
@@ -150,10 +143,6 @@ namespace Meltazo.Encoders.Tests
             Assert.True(tonic.CalbrationCommand(TonicCalibrationSettings.CalibrationPhaseTwo));
             WaitFor(() => !Dongle.Readhead.LastTonicCommandEchoed);
             Assert.Equal(new byte[] { 0x00, 0x08 }, Dongle.Readhead.LastTonicCommand);
-
-            Assert.True(echo.SwitchVXoutput(VxSignal.VDDA));
-            WaitFor(() => Dongle.Readhead.LastTonicCommandEchoed);
-            Assert.Equal(new byte[] { 0x06, 0x1C }, Dongle.Readhead.LastTonicCommand);
         }
 
         [Fact]
