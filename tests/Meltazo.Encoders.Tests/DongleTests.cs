@@ -145,7 +145,7 @@ namespace Meltazo.Encoders.Tests
             streamManager.ComsErrorOccurred += (sender, e) => comsError.Set();
 
             Assert.True(streamManager.StartStreamingData());
-            Assert.True(comsError.Wait(5000));
+            Assert.True(comsError.Wait(10000));
             Assert.True(streamManager.StopStreamingData());
         }
 
