@@ -28,7 +28,7 @@ namespace Meltazo.Encoders.UsbDongle
         private StreamInterface streamInterface;
         private volatile bool closeMonitorThread;        
         private Thread portMonitorThread;
-        private bool isThreadRunning;
+        private volatile bool isThreadRunning;
         private int commsErrorCount;
 
         /// <summary>
