@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Meltazo.Encoders.ProtocolManager;
 using Meltazo.Encoders.Swift;
@@ -72,20 +75,40 @@ namespace Meltazo.Encoders.Tests
             SerialComs other = new SerialComs();
             int length = 0;
             bool frameError = false;
+            bool checksumOk = false;
+            bool timedOut = false;
             byte version = 0;
+            string unopenable = Port + "0";
 
             // A LIN read that the readhead does not answer is a frame error.
             linFrames.SendReadLinFrame(linFrames.CreateReadLinCommand(60, 2));
             linFrames.ReadDataField(out length, out frameError);
             Assert.True(frameError);
 
+            // A read waiting on the port keeps its lock while another SerialComs is made.
+            Task waitingRead = Task.Run(() => Serial.ReadDataField(out length, out checksumOk, out timedOut));
+            Thread.Sleep(100);
+            new SerialComs();
+            Assert.True(waitingRead.Wait(5000) && timedOut);
+
             // A closed port writes nothing.
             Serial.CloseComms();
             Assert.False(Serial.WriteFrame(new byte[] { 0xFF }));
             Assert.False(new DongleInterface(ref Serial).GetPicSoftwareVersion(out version));
 
-            // A name that is not a port is refused, and the same SerialComs then opens the port.
+            // A read of the closed port fails, and leaves the port's read lock to the next reader.
+            Record.Exception(() => Serial.ReadDataField(out length, out checksumOk, out timedOut));
+            Task nextRead = Task.Run(() => Serial.ReadDataField(out length, out checksumOk, out timedOut));
+            Assert.Equal(0, Task.WaitAny(new Task[] { nextRead }, 5000));
+
+            // A name that is not a port, or a listed port that does not open, is refused,
+            // and the same SerialComs then opens the port.
             Assert.False(other.OpenComms("/dev/ttyUSBnope"));
+            Directory.CreateDirectory("/sys/class/tty/" + Path.GetFileName(unopenable) + "/device/tty");
+            File.CreateSymbolicLink(unopenable, "/dev/null");
+            bool opened = other.OpenComms(unopenable);
+            File.Delete(unopenable);
+            Assert.False(opened);
             Task<bool> open = Task.Run(() => other.OpenComms(Port));
             Assert.True(open.Wait(5000) && open.Result);
             other.CloseComms();

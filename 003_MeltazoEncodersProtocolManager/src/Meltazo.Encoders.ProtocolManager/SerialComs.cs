@@ -31,9 +31,9 @@ namespace Meltazo.Encoders.ProtocolManager
 		//encapsulate Public varialbes Variables
 		
 		public SerialPort serialPort = null;
-		private bool disposed = true;
-		private static object writeLock;
-		private static object readLock;
+		private volatile bool disposed = true;
+		private object writeLock;
+		private object readLock;
 
 		public SerialComs()
 		{
@@ -116,6 +116,11 @@ namespace Meltazo.Encoders.ProtocolManager
 							//dont care if it opens or not as there is a status flag that tells the user
 						}
 						returnStatus = serialPort.IsOpen;
+						if (!returnStatus)
+						{
+							//release the port that did not open, else the next open waits for it for ever
+							Dispose();
+						}
 					}
 				}
 			Monitor.Exit(writeLock);
@@ -145,6 +150,8 @@ namespace Meltazo.Encoders.ProtocolManager
 			
 			bool returnStatus = false;
 			Monitor.Enter(writeLock);
+			try
+			{
 					if (((serialPort != null) && (serialPort.IsOpen)))
 				{
 					//create a destination after packing the data
@@ -165,7 +172,11 @@ namespace Meltazo.Encoders.ProtocolManager
 					}
 					
 				}
-			Monitor.Exit(writeLock);
+			}
+			finally
+			{
+				Monitor.Exit(writeLock);
+			}
 			return returnStatus;
 		}
 
@@ -186,6 +197,8 @@ namespace Meltazo.Encoders.ProtocolManager
 			DateTime timeOut;
 			timeOut = DateTime.Now.AddSeconds(ProtocolSettings.Default.ReadTimeOutInSeconds);
 			Monitor.Enter(readLock);
+			try
+			{
 			while (readFrame)
 			{
 				try
@@ -216,11 +229,16 @@ namespace Meltazo.Encoders.ProtocolManager
 				}
 				if(DateTime.Now>timeOut) {
 					timedOut=true;
+					readFrame=false;
 				}
 			}
 			dataBuffer=UnPacketDataFrame(dataBuffer, ref receivedLength, out checksumok);	
 			receivedDataLength = receivedLength;
-			Monitor.Exit(readLock);
+			}
+			finally
+			{
+				Monitor.Exit(readLock);
+			}
 			return dataBuffer;
 		}
 
@@ -258,7 +276,8 @@ namespace Meltazo.Encoders.ProtocolManager
 	    private byte[] PacketData(byte[] dataFeild, out int length)
 		{
 			byte byteCheckSum  = 0;
-			byte[] commandBuffer = new byte[MaxWriteBuffer];
+			//room for the two STXs, every data byte and the checksum escaped, and the ETX
+			byte[] commandBuffer = new byte[Math.Max(MaxWriteBuffer, (dataFeild == null ? 0 : dataFeild.Length * 2) + 5)];
 			commandBuffer[0] = STX;
 			commandBuffer[1] = STX;
 			length = 2;
