@@ -144,9 +144,14 @@ namespace Meltazo.Encoders.Tests
             ManualResetEventSlim comsError = new ManualResetEventSlim();
             streamManager.ComsErrorOccurred += (sender, e) => comsError.Set();
 
-            Assert.True(streamManager.StartStreamingData());
-            Assert.True(comsError.Wait(10000));
-            Assert.True(streamManager.StopStreamingData());
+            // Started again after a coms error, it reports the next one too.
+            for (int run = 0; run < 2; run++)
+            {
+                comsError.Reset();
+                Assert.True(streamManager.StartStreamingData());
+                Assert.True(comsError.Wait(10000));
+                Assert.True(streamManager.StopStreamingData());
+            }
         }
 
         // Sets the refmark phases (start in the high nibble) and waits until they are decoded, forwards,

@@ -70,6 +70,8 @@ namespace Meltazo.Encoders.UsbDongle
             // Create monitoring thread.
             closeMonitorThread = false;
 
+            commsErrorCount = 0;
+
             isThreadRunning = true;
             portMonitorThread = new Thread(MonitorIncomingStreamingData);
             portMonitorThread.IsBackground = true;
