@@ -151,7 +151,7 @@ namespace DongleStandIn
         }
 
         /// <summary>
-        /// LIN checksum: the inverted 8 bit sum of the PID and the data.
+        /// LIN 2.0 checksum: the inverted 8 bit sum with carry of the PID and the data.
         /// </summary>
         public static byte Checksum(byte pid, byte[] data)
         {
@@ -159,6 +159,10 @@ namespace DongleStandIn
             foreach (byte dataByte in data)
             {
                 sum += dataByte;
+                if (sum > 0xFF)
+                {
+                    sum -= 0xFF;
+                }
             }
             return (byte)~sum;
         }

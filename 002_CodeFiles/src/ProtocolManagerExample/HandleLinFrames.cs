@@ -174,12 +174,17 @@ namespace Meltazo.Encoders.Swift
                 //Add the calibration settings
                 linFrame[i++] = d;
                 checkSum += d;
+                //LIN 2.0 sums with carry: a carry out of the byte is added back in
+                if (checkSum > 0xFF)
+                {
+                    checkSum -= 0xFF;
+                }
             }
 
             //For LIN 2.0 checksums invert and add
             checkSum = ~checkSum;
             //The check sum is a byte max value (0xff), 
-            //throw away the most significant value if overflow has occured
+            //the carry is already added back, so keep the low byte of the inverted sum
 
             //Add the checkSum byte to the lin frame
             linFrame[i++] = (byte)checkSum;

@@ -667,15 +667,15 @@ namespace Meltazo.Encoders.Swift
             byte[] serialChars = new byte[6];
             byte[] command;
 
-            for (int loop = 0; loop < 6; loop++)
+            for (int loop = 0; loop < 6 && loop < picIDNumber.Length; loop++)
             {
                 serialChars[loop] = (byte)picIDNumber[loop];
             }
             // Create a set pic id number command, including the new pic id number
             command = CreateWriteLinCommand((byte)SetPICIDNumberFrameID, serialChars);
 
-            // Send the write LIN frame to set the PIC id number
-            success = SendWriteLinFrame(command);
+            // Send the write LIN frame to set the PIC id number, which is six characters: write no other
+            success = (picIDNumber.Length == serialChars.Length) && SendWriteLinFrame(command);
 
             // Check the state of the write
             if (success == true)
