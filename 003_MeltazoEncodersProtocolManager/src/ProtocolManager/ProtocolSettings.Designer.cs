@@ -1,6 +1,0 @@
-namespace ProtocolManager {
-    partial class ProtocolSettings {
-        public ProtocolSettings() {
-        }
-    }
-}
