@@ -1,8 +1,9 @@
-namespace ProtocolManager {
+namespace Meltazo.Encoders.ProtocolManager {
     
     
-    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
     internal sealed partial class ProtocolSettings {
+        public ProtocolSettings() {
+        }
 		
         private void SettingChangingEventHandler(object sender, global::System.Configuration.SettingChangingEventArgs e) {
         }
