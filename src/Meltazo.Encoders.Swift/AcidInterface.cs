@@ -58,7 +58,7 @@ namespace Meltazo.Encoders.Swift
             int ADCval = MSB | LSB;
 
             vxVoltage = 0;
-            vxVoltage = (double)(0.003079179f * ADCval);
+            vxVoltage = 0.003079179f * ADCval;
 
             return commsOK && !errorResponse;
         }

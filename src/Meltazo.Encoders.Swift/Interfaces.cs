@@ -29,34 +29,34 @@ namespace Meltazo.Encoders.Swift
         private const double ConversionFactor = 8d;
         private const int WideReferenceMarkMarkerMinus1 = 511;
         private const byte X4InterpolationBit = 1;
-        private const byte ErrorLineTriState = (byte)16;
-        private const byte WideReferenceMarkBit = (byte)32;
+        private const byte ErrorLineTriState = 16;
+        private const byte WideReferenceMarkBit = 32;
         protected const byte FPGAWriteOffset = 128;
         public const byte FPGARegisterMultiplier = 2;
         protected const string UnKnownRetimeRate = "Unknow retiming rate";
         protected const byte LowPassFilter1 = 1;
         protected const byte LowPassFilter2 = 2;
         protected const byte LowPassFilter3 = 3;
-        private const byte LimitSwitchActiveLow = (byte)128;
-        private const byte ErrorLineInverted = (byte)64;
-        private const byte AdcError = (byte)1;
-        private const byte DualLimit = (byte)1;
-        private const byte LowPassFilterMask = (byte)243;
-        private const byte X50RetimeLookup = (byte)129;
-        private const byte X40RetimeLookup = (byte)1;
-        private const byte X25RetimeLookup = (byte)130;
-        private const byte X20RetimeLookup = (byte)2;
-        private const byte X14RetimeLookup = (byte)131;
-        private const byte X12RetimeLookup = (byte)3;
-        private const byte X10RetimeLookup = (byte)132;
-        private const byte X8RetimeLookup = (byte)133;
-        private const byte X6RetimeLookup = (byte)6;
-        private const byte X5RetimeLookup = (byte)136;
-        private const byte X4RetimeLookup = (byte)8;
-        private const byte X3RetimeLookup = (byte)12;
-        private const byte X2RetimeLookup = (byte)16;
-        private const byte X1RetimeLookup = (byte)32;
-        private const byte X0RetimeLookup = (byte)0;
+        private const byte LimitSwitchActiveLow = 128;
+        private const byte ErrorLineInverted = 64;
+        private const byte AdcError = 1;
+        private const byte DualLimit = 1;
+        private const byte LowPassFilterMask = 243;
+        private const byte X50RetimeLookup = 129;
+        private const byte X40RetimeLookup = 1;
+        private const byte X25RetimeLookup = 130;
+        private const byte X20RetimeLookup = 2;
+        private const byte X14RetimeLookup = 131;
+        private const byte X12RetimeLookup = 3;
+        private const byte X10RetimeLookup = 132;
+        private const byte X8RetimeLookup = 133;
+        private const byte X6RetimeLookup = 6;
+        private const byte X5RetimeLookup = 136;
+        private const byte X4RetimeLookup = 8;
+        private const byte X3RetimeLookup = 12;
+        private const byte X2RetimeLookup = 16;
+        private const byte X1RetimeLookup = 32;
+        private const byte X0RetimeLookup = 0;
         private const double RetimingValue1 = 36; 
         private const double RetimingValue2 = 30;
         private const double RetimingValue3 = 18;
@@ -71,53 +71,53 @@ namespace Meltazo.Encoders.Swift
         private const double RetimingValue12 = 2.5;
         private const double RetimingValue13 = 1.875;
         private const double RetimingValue14 = 0.9375;
-        protected const byte SWIFrameID = (byte)32;
-        protected const byte RefreshFPGAFrameID = (byte)33;
-        protected const byte WriteEEPROMDataFrameID = (byte)34;
-        protected const byte WriteFPGADataFrameID = (byte)35;
-        protected const byte ReadFPGARegisterFrameID = (byte)36;
-        protected const byte ReadEEPROMRegisterFrameID = (byte)37;
-        protected const byte SetLedColourFrameID = (byte)38;
-        protected const byte SetPICIDNumberFrameID = (byte)39;
-        protected const byte UpdateOffsetTrimValuesFrameID = (byte)40;
-        protected const byte UpdatePWMFrameID = (byte)41;
-        protected const byte SetEEPROMSecurityFlagFrameID = (byte)44;
-        protected const byte GetRequestedFPGADataFrameID = (byte)48;
-        protected const byte GetRequestedEEPROMDataFrameID = (byte)49;
-        protected const byte GetPICSoftwareVersionFrameID = (byte)52;
-        protected const byte GetPICCodeVariantFrameID = (byte)53;
-        protected const byte GetPicIdNumberFrameID = (byte)54;
-        protected const byte GetErrorStateFrameID = (byte)55;
-        protected const byte ConfirmLastFrameID = (byte)56;
-        protected const byte UpdateOffsetValuesResultFrameID = (byte)64;
-        protected const byte ReadVXInputFrameID = (byte)58;
-        protected const byte ToggleTonicCal_AGCFrameID = (byte)42;
-        private const byte MSBBitShift = (byte)12;
-        private const byte MiddleBitShift = (byte)4;
-        private const byte StepSizeLSBBitShift = (byte)4;
-        private const byte X45DegreeMarkerBitShift = (byte)2;
-        private const byte WideReferenceMarkerBitShift = (byte)1;
-        private const byte LowPassFilterCutOffBitShift = (byte)2;
-        private const byte TriStateBitShift = (byte)4;
-        private const byte CordicAngleLSBBitShit = (byte)4;
-        private const byte CordicAngleMSBBitShit = (byte)2;
-        private const byte CordicRadiusMSBBitShift = (byte)4;
-        private const byte ADCLSBBitShift = (byte)4;
-        private const byte AngleQuadrantLSBBitShift = (byte)3;
-        private const byte X45DegreeMarkerEndBitShift = (byte)3;
-        private const byte VariantBitShift = (byte)4;
-        private const byte TrackerInitialisationBitShift = (byte)6;
-        private const byte ADCMSBBitShift = (byte)8;
-        private const byte EnableSWI = (byte)1;
-        private const byte DisableSWI = (byte)2;
-        private const byte ErrorActive = (byte)128;
-        private const byte QuadraturError = (byte)32;
-        private const byte AOC = (byte)16;
-        private const byte Overspeed = (byte)8;
-        private const byte ReferenceMarkError = (byte)4;
-        private const byte HighSignalError = (byte)2;
-        private const byte LowSignalError = (byte)1;
-        protected byte UnknownSetting = (byte)255;
+        protected const byte SWIFrameID = 32;
+        protected const byte RefreshFPGAFrameID = 33;
+        protected const byte WriteEEPROMDataFrameID = 34;
+        protected const byte WriteFPGADataFrameID = 35;
+        protected const byte ReadFPGARegisterFrameID = 36;
+        protected const byte ReadEEPROMRegisterFrameID = 37;
+        protected const byte SetLedColourFrameID = 38;
+        protected const byte SetPICIDNumberFrameID = 39;
+        protected const byte UpdateOffsetTrimValuesFrameID = 40;
+        protected const byte UpdatePWMFrameID = 41;
+        protected const byte SetEEPROMSecurityFlagFrameID = 44;
+        protected const byte GetRequestedFPGADataFrameID = 48;
+        protected const byte GetRequestedEEPROMDataFrameID = 49;
+        protected const byte GetPICSoftwareVersionFrameID = 52;
+        protected const byte GetPICCodeVariantFrameID = 53;
+        protected const byte GetPicIdNumberFrameID = 54;
+        protected const byte GetErrorStateFrameID = 55;
+        protected const byte ConfirmLastFrameID = 56;
+        protected const byte UpdateOffsetValuesResultFrameID = 64;
+        protected const byte ReadVXInputFrameID = 58;
+        protected const byte ToggleTonicCal_AGCFrameID = 42;
+        private const byte MSBBitShift = 12;
+        private const byte MiddleBitShift = 4;
+        private const byte StepSizeLSBBitShift = 4;
+        private const byte X45DegreeMarkerBitShift = 2;
+        private const byte WideReferenceMarkerBitShift = 1;
+        private const byte LowPassFilterCutOffBitShift = 2;
+        private const byte TriStateBitShift = 4;
+        private const byte CordicAngleLSBBitShit = 4;
+        private const byte CordicAngleMSBBitShit = 2;
+        private const byte CordicRadiusMSBBitShift = 4;
+        private const byte ADCLSBBitShift = 4;
+        private const byte AngleQuadrantLSBBitShift = 3;
+        private const byte X45DegreeMarkerEndBitShift = 3;
+        private const byte VariantBitShift = 4;
+        private const byte TrackerInitialisationBitShift = 6;
+        private const byte ADCMSBBitShift = 8;
+        private const byte EnableSWI = 1;
+        private const byte DisableSWI = 2;
+        private const byte ErrorActive = 128;
+        private const byte QuadraturError = 32;
+        private const byte AOC = 16;
+        private const byte Overspeed = 8;
+        private const byte ReferenceMarkError = 4;
+        private const byte HighSignalError = 2;
+        private const byte LowSignalError = 1;
+        protected byte UnknownSetting = 255;
         private double RoundUp = 0.5;
         #endregion
 
@@ -151,7 +151,7 @@ namespace Meltazo.Encoders.Swift
             serialNumber = string.Empty;
 
             // Create a get PIC id number command
-            byte[] command = CreateReadLinCommand((byte)GetPicIdNumberFrameID, (byte)LinDataFieldLength.SevenByte);
+            byte[] command = CreateReadLinCommand(GetPicIdNumberFrameID, (byte)LinDataFieldLength.SevenByte);
 
             // Send the PIC id number get 
             linCommsStatus = SendReadLinFrame(command);
@@ -256,7 +256,7 @@ namespace Meltazo.Encoders.Swift
             int responseCount = 0;
 
             // Create a get software version command
-            byte[] command = CreateReadLinCommand((byte)GetPICSoftwareVersionFrameID, (byte)LinDataFieldLength.TwoByte);
+            byte[] command = CreateReadLinCommand(GetPICSoftwareVersionFrameID, (byte)LinDataFieldLength.TwoByte);
 
             // Send the get software version command
             linCommsStatus = SendReadLinFrame(command);
@@ -283,7 +283,7 @@ namespace Meltazo.Encoders.Swift
             int responseCount = 0;
 
             // Create a get software variant command
-            byte[] command = CreateReadLinCommand((byte)GetPICCodeVariantFrameID, (byte)LinDataFieldLength.TwoByte);
+            byte[] command = CreateReadLinCommand(GetPICCodeVariantFrameID, (byte)LinDataFieldLength.TwoByte);
 
             // Send the get software variant command
             linCommsStatus = SendReadLinFrame(command);
@@ -393,7 +393,7 @@ namespace Meltazo.Encoders.Swift
             {
                 Array values = Enum.GetValues(typeof(InterpolationFactor));
 
-                interpolationFactor = (int)((LutMaxx256 / ((double)trackStepSize - 0.5)) * ConversionFactor);
+                interpolationFactor = (int)((LutMaxx256 / (trackStepSize - 0.5)) * ConversionFactor);
 
                 foreach (int sampleRate in values)
                 {
@@ -672,7 +672,7 @@ namespace Meltazo.Encoders.Swift
                 serialChars[loop] = (byte)picIDNumber[loop];
             }
             // Create a set pic id number command, including the new pic id number
-            command = CreateWriteLinCommand((byte)SetPICIDNumberFrameID, serialChars);
+            command = CreateWriteLinCommand(SetPICIDNumberFrameID, serialChars);
 
             // Send the write LIN frame to set the PIC id number, which is six characters: write no other
             success = (picIDNumber.Length == serialChars.Length) && SendWriteLinFrame(command);
@@ -915,63 +915,63 @@ namespace Meltazo.Encoders.Swift
             {
 
                 case RetimeRate.x50:
-                    data = (byte)X50RetimeLookup;
+                    data = X50RetimeLookup;
                     break;
 
                 case RetimeRate.x40:
-                    data = (byte)X40RetimeLookup;
+                    data = X40RetimeLookup;
                     break;
 
                 case RetimeRate.x25:
-                    data = (byte)X25RetimeLookup;
+                    data = X25RetimeLookup;
                     break;
 
                 case RetimeRate.x20:
-                    data = (byte)X20RetimeLookup;
+                    data = X20RetimeLookup;
                     break;
 
                 case RetimeRate.x14:
-                    data = (byte)X14RetimeLookup;
+                    data = X14RetimeLookup;
                     break;
 
                 case RetimeRate.x12:
-                    data = (byte)X12RetimeLookup;
+                    data = X12RetimeLookup;
                     break;
 
                 case RetimeRate.x10:
-                    data = (byte)X10RetimeLookup;
+                    data = X10RetimeLookup;
                     break;
 
                 case RetimeRate.x8:
-                    data = (byte)X8RetimeLookup;
+                    data = X8RetimeLookup;
                     break;
 
                 case RetimeRate.x6:
-                    data = (byte)X6RetimeLookup;
+                    data = X6RetimeLookup;
                     break;
 
                 case RetimeRate.x5:
-                    data = (byte)X5RetimeLookup;
+                    data = X5RetimeLookup;
                     break;
 
                 case RetimeRate.x4:
-                    data = (byte)X4RetimeLookup;
+                    data = X4RetimeLookup;
                     break;
 
                 case RetimeRate.x3:
-                    data = (byte)X3RetimeLookup;
+                    data = X3RetimeLookup;
                     break;
 
                 case RetimeRate.x2:
-                    data = (byte)X2RetimeLookup;
+                    data = X2RetimeLookup;
                     break;
 
                 case RetimeRate.x1:
-                    data = (byte)X1RetimeLookup;
+                    data = X1RetimeLookup;
                     break;
 
                 case RetimeRate.x0:
-                    data = (byte)X0RetimeLookup;
+                    data = X0RetimeLookup;
                     break;
 
                 default:
@@ -1070,7 +1070,7 @@ namespace Meltazo.Encoders.Swift
         {
             // needs to be interpolation / 8
 
-            double fortyFive = ((double)interpolation / ConversionFactor);
+            double fortyFive = interpolation / ConversionFactor;
 
             return (short)fortyFive;
         }
@@ -1100,15 +1100,15 @@ namespace Meltazo.Encoders.Swift
 
             if (remainder == Remainder4)
             {
-                initConfigValue = (byte)InitConfig1;
+                initConfigValue = InitConfig1;
             }
             else if (remainder == Remainder8)
             {
-                initConfigValue = (byte)InitConfig2;
+                initConfigValue = InitConfig2;
             }
             else if (remainder == Remainder12)
             {
-                initConfigValue = (byte)InitConfig3;
+                initConfigValue = InitConfig3;
             }
 
             return initConfigValue;
@@ -1185,14 +1185,14 @@ namespace Meltazo.Encoders.Swift
             byte readData = 0;
 
             // work out the MSB
-            byte trackerMSB = (byte)(trackBoundary >> (byte)MSBBitShift);
-            trackBoundary = trackBoundary - (trackerMSB << (byte)MSBBitShift);
+            byte trackerMSB = (byte)(trackBoundary >> MSBBitShift);
+            trackBoundary = trackBoundary - (trackerMSB << MSBBitShift);
 
             // work out the Middle
-            byte trackerMiddle = (byte)(trackBoundary >> (byte)MiddleBitShift);
+            byte trackerMiddle = (byte)(trackBoundary >> MiddleBitShift);
 
             // work out the LSB
-            byte trackerLSB = (byte)(trackBoundary - (trackerMiddle << (byte)MiddleBitShift));
+            byte trackerLSB = (byte)(trackBoundary - (trackerMiddle << MiddleBitShift));
 
             // write the MSB
             linCommsStatusBoundary = WriteFPGAEEPROMRegister(memoryArea, FPGAEEPROMRegisterMap.BoundaryMSB, trackerMSB);
@@ -1272,11 +1272,11 @@ namespace Meltazo.Encoders.Swift
             byte readData = 0;
 
             // work out the MSB
-            byte x45DegreeMarkerMSB = (byte)(x45DegreeMarker >> (byte)X45DegreeMarkerBitShift);
-            byte x45DegreeMarkerSSB = (byte)(x45DegreeMarker - (x45DegreeMarkerMSB << (byte)X45DegreeMarkerBitShift));
+            byte x45DegreeMarkerMSB = (byte)(x45DegreeMarker >> X45DegreeMarkerBitShift);
+            byte x45DegreeMarkerSSB = (byte)(x45DegreeMarker - (x45DegreeMarkerMSB << X45DegreeMarkerBitShift));
 
-            byte wideReferenceMarkMakerMSB = (byte)(wideReferenceMarkMaker >> (byte)WideReferenceMarkerBitShift);
-            byte wideReferenceMarkMakerSSB = (byte)(wideReferenceMarkMaker - (wideReferenceMarkMakerMSB << (byte)WideReferenceMarkerBitShift));
+            byte wideReferenceMarkMakerMSB = (byte)(wideReferenceMarkMaker >> WideReferenceMarkerBitShift);
+            byte wideReferenceMarkMakerSSB = (byte)(wideReferenceMarkMaker - (wideReferenceMarkMakerMSB << WideReferenceMarkerBitShift));
 
             // write the MSB
             linCommsStatusScaleFactorLsb = WriteFPGAEEPROMRegister(memoryArea, FPGAEEPROMRegisterMap.FortyFiveDegreeMarkerMSB, x45DegreeMarkerMSB);
@@ -1296,9 +1296,9 @@ namespace Meltazo.Encoders.Swift
 
                 newData = wideReferenceMarkMakerSSB;
                 // add in ssb
-                newData = (byte)(newData + (x45DegreeMarkerSSB << (byte)X45DegreeMarkerBitShift - 1));
+                newData = (byte)(newData + (x45DegreeMarkerSSB << X45DegreeMarkerBitShift - 1));
                 // add in lsb
-                newData = (byte)(newData + (x45DegreeMarkerLSB << (byte)X45DegreeMarkerEndBitShift));
+                newData = (byte)(newData + (x45DegreeMarkerLSB << X45DegreeMarkerEndBitShift));
 
                 linCommsStatusForDegree = WriteFPGAEEPROMRegister(memoryArea, FPGAEEPROMRegisterMap.GeneralRegisterThree, newData);
 
@@ -1329,20 +1329,20 @@ namespace Meltazo.Encoders.Swift
 
                 if (maxSpeed <= Default.AcidLowPassFilter3)
                 {
-                    lowPassFilterCutOff = (byte)LowPassFilter3;
+                    lowPassFilterCutOff = LowPassFilter3;
                 }
                 else if (maxSpeed > Default.AcidLowPassFilter3 && maxSpeed <= Default.AcidLowPassFilter2)
                 {
-                    lowPassFilterCutOff = (byte)LowPassFilter2;
+                    lowPassFilterCutOff = LowPassFilter2;
                 }
                 else if (maxSpeed > Default.AcidLowPassFilter2 && maxSpeed <= Default.AcidLowPassFilter1)
                 {
-                    lowPassFilterCutOff = (byte)LowPassFilter1;
+                    lowPassFilterCutOff = LowPassFilter1;
 
                 }
                 else
                 {
-                    lowPassFilterCutOff = (byte)0; // Off
+                    lowPassFilterCutOff = 0; // Off
 
                 }
             }
@@ -1366,59 +1366,59 @@ namespace Meltazo.Encoders.Swift
             switch (retimingRate)
             {
                 case RetimeRate.x50:
-                    retimeValue = (double)RetimingValue1;
+                    retimeValue = RetimingValue1;
                     break;
 
                 case RetimeRate.x40:
-                    retimeValue = (double)RetimingValue2;
+                    retimeValue = RetimingValue2;
                     break;
 
                 case RetimeRate.x25:
-                    retimeValue = (double)RetimingValue3;
+                    retimeValue = RetimingValue3;
                     break;
 
                 case RetimeRate.x20:
-                    retimeValue = (double)RetimingValue4;
+                    retimeValue = RetimingValue4;
                     break;
 
                 case RetimeRate.x14:
-                    retimeValue = (double)RetimingValue5;
+                    retimeValue = RetimingValue5;
                     break;
 
                 case RetimeRate.x12:
-                    retimeValue = (double)RetimingValue6;
+                    retimeValue = RetimingValue6;
                     break;
 
                 case RetimeRate.x10:
-                    retimeValue = (double)RetimingValue7;
+                    retimeValue = RetimingValue7;
                     break;
 
                 case RetimeRate.x8:
-                    retimeValue = (double)RetimingValue8;
+                    retimeValue = RetimingValue8;
                     break;
 
                 case RetimeRate.x6:
-                    retimeValue = (double)RetimingValue9;
+                    retimeValue = RetimingValue9;
                     break;
 
                 case RetimeRate.x5:
-                    retimeValue = (double)RetimingValue10;
+                    retimeValue = RetimingValue10;
                     break;
 
                 case RetimeRate.x4:
-                    retimeValue = (double)RetimingValue11;
+                    retimeValue = RetimingValue11;
                     break;
 
                 case RetimeRate.x3:
-                    retimeValue = (double)RetimingValue12;
+                    retimeValue = RetimingValue12;
                     break;
 
                 case RetimeRate.x2:
-                    retimeValue = (double)RetimingValue13;
+                    retimeValue = RetimingValue13;
                     break;
 
                 case RetimeRate.x1:
-                    retimeValue = (double)RetimingValue14;
+                    retimeValue = RetimingValue14;
                     break;
             }
 
@@ -1495,7 +1495,7 @@ namespace Meltazo.Encoders.Swift
             data_to_write[0] = register;
             data_to_write[1] = data;
 
-            byte[] command = CreateWriteLinCommand((byte)WriteEEPROMDataFrameID, data_to_write);
+            byte[] command = CreateWriteLinCommand(WriteEEPROMDataFrameID, data_to_write);
 
             linFramesSuccess = SendWriteLinFrame(command);
 
@@ -1530,7 +1530,7 @@ namespace Meltazo.Encoders.Swift
             data_to_write[0] = register;
             data_to_write[1] = data;
 
-            byte[] command = CreateWriteLinCommand((byte)WriteFPGADataFrameID, data_to_write);
+            byte[] command = CreateWriteLinCommand(WriteFPGADataFrameID, data_to_write);
 
             linFramesSuccess = SendWriteLinFrame(command);
 

@@ -99,13 +99,13 @@ namespace Meltazo.Encoders.UsbDongle
                     {
                         case FPGAEEPROMRegisterMap.CordicRadiusMSB:
                             {
-                                currentCordicRadius = (int)data[2] * 16; //shift up by 4 bits
+                                currentCordicRadius = data[2] * 16; //shift up by 4 bits
                                 break;
                             }
                         case FPGAEEPROMRegisterMap.CordicAngleAndRadiusLSBs:
                             {
                                 int temp1 = 0;
-                                temp1 = (int)data[2] & 0xf;  //get the bottom 4 bits of cordic radius
+                                temp1 = data[2] & 0xf;  //get the bottom 4 bits of cordic radius
                                 currentCordicRadius = currentCordicRadius | temp1;
                                 signalSizeSamples++;
                                 if (signalSizeSamples == signalSizeSampleRate)  // when sample avarage has completed - send to the user inferface
@@ -118,8 +118,8 @@ namespace Meltazo.Encoders.UsbDongle
                         //the RM within is the one being used for the human interface.
                         case FPGAEEPROMRegisterMap.StartThenEndOfRefMarkPhasing:
                             {
-                                refmarkPhaseStart = (int)((data[2] & 0xf0) >> 4);
-                                refmarkPhaseEnd = (int)(data[2] & 0xf);
+                                refmarkPhaseStart = (data[2] & 0xf0) >> 4;
+                                refmarkPhaseEnd = data[2] & 0xf;
                                 if(previousRefmarkStartAngle != refmarkPhaseStart || previousRefmarkEndAngle != refmarkPhaseEnd)
                                 {
                                     gotNewRefmark = true;
@@ -170,8 +170,8 @@ namespace Meltazo.Encoders.UsbDongle
                 }
                 else if (data[0] == 0x3A)
                 {
-                    upperByte = ((int)data[1] & 3) << 8;
-                    lowerByte = (int)data[2];
+                    upperByte = (data[1] & 3) << 8;
+                    lowerByte = data[2];
                     tmpVXADC = upperByte | lowerByte;
                     UpdataUIStreaming(this, new StreamDataValue(StreamData.VXADCvalue, tmpVXADC));
                 }
