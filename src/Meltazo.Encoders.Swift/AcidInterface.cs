@@ -46,7 +46,7 @@ namespace Meltazo.Encoders.Swift
             int errorType = 0;
 
             //Send request for V1 ADC
-            lincommand = CreateReadLinCommand(0x3A, 0x03);
+            lincommand = CreateReadLinCommand(ReadVXInputFrameID, (byte)LinDataFieldLength.ThreeByte);
             commsOK = SendReadLinFrame(lincommand);
 
             //Get response
@@ -66,7 +66,7 @@ namespace Meltazo.Encoders.Swift
         public bool SetEEPROMSecurityFlag(EepromSecurityFlag securityFlag)
         {
             bool commsOK = false;
-            byte[] lincommand = CreateWriteLinCommand(0x2C,(byte)securityFlag);
+            byte[] lincommand = CreateWriteLinCommand(SetEEPROMSecurityFlagFrameID,(byte)securityFlag);
 
             commsOK =  SendWriteLinFrame(lincommand);
 
@@ -78,7 +78,7 @@ namespace Meltazo.Encoders.Swift
 			byte[] lincommand;
 			bool commsOK = false;            
 
-            lincommand = CreateWriteLinCommand(0x2A, (byte)command);
+            lincommand = CreateWriteLinCommand(ToggleTonicCal_AGCFrameID, (byte)command);
             commsOK = SendWriteLinFrame(lincommand);
 
             if (command == TonicCal_AGC.ToggleAGCLine)

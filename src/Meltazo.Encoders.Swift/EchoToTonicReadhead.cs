@@ -39,7 +39,7 @@ namespace Meltazo.Encoders.Swift
             Array.Copy(data, 0, echoData, 1, data.Length);
 
             //Tonic lin commands are wrapped in an ACID lin frame command
-            byte[] tonicCommand = base.CreateWriteLinCommand(43, echoData);
+            byte[] tonicCommand = base.CreateWriteLinCommand(EchoTonicCmdFrameID, echoData);
 
             return tonicCommand;
         }

@@ -187,8 +187,8 @@ namespace Meltazo.Encoders.Swift
             // Check the read was successful
             if (linCommsStatus == true)
             {
-                byte variant = (byte)(data >> 4);
-                deviceTypeByte = (byte)(data - (variant << 4));
+                byte variant = (byte)(data >> VariantBitShift);
+                deviceTypeByte = (byte)(data - (variant << VariantBitShift));
                 deviceType = (DeviceType)deviceTypeByte;
             }
 
@@ -212,7 +212,7 @@ namespace Meltazo.Encoders.Swift
             // Check the read was successful
             if (linCommsStatus == true)
             {
-                byte firmewareVariant = (byte)(data >> 4);
+                byte firmewareVariant = (byte)(data >> VariantBitShift);
                 variant = (AcidFirmwareVariant)firmewareVariant;
             }
 

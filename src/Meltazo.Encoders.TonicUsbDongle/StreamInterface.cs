@@ -93,9 +93,9 @@ namespace Meltazo.Encoders.UsbDongle
 
             if (UpdataUIStreaming != null)
             {
-                if (data[0] == 0x30)
+                if (data[0] == GetRequestedFPGADataFrameID)
                 {
-                    switch ((FPGAEEPROMRegisterMap)(data[1] / 2))
+                    switch ((FPGAEEPROMRegisterMap)(data[1] / FPGARegisterMultiplier))
                     {
                         case FPGAEEPROMRegisterMap.CordicRadiusMSB:
                             {
@@ -168,7 +168,7 @@ namespace Meltazo.Encoders.UsbDongle
                             }
                    }
                 }
-                else if (data[0] == 0x3A)
+                else if (data[0] == ReadVXInputFrameID)
                 {
                     upperByte = (data[1] & 3) << 8;
                     lowerByte = data[2];
@@ -281,7 +281,7 @@ namespace Meltazo.Encoders.UsbDongle
             byte[] command;
 
 
-            byte data = (byte)(FPGARegister * 2);
+            byte data = (byte)(FPGARegister * FPGARegisterMultiplier);
             command = CreateWriteLinCommand(ReadFPGARegisterFrameID, data);
             command = linBus.CreateWriteLinFrame(command);
             success = streamLoader.LoadStreamingCommand(command);

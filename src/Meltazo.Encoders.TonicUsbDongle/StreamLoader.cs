@@ -62,7 +62,7 @@ namespace Meltazo.Encoders.UsbDongle
             buffer = (byte)((int)instruction << 4);
 
             //loading commands
-            command[index++] = 0xFC;
+            command[index++] = (byte)SerialFrameCommand.Stream;
 
             //load command if not null
             if (data != null)

@@ -141,7 +141,7 @@ namespace Meltazo.Encoders.UsbDongle
 
             /* Line stats (pin2) and Lin error flags are part of the data field, the analysis of these are done in code*/
             retData[0] = (byte)(retData[0] & LowNibbleMask);
-            if (retData[0] == 0x02)
+            if (retData[0] == (byte)SerialFrameCommand.RequestLinData)
             {
                 retData[1] = (byte)(retData[1] & 0x3F);
                 if (retData[receivedDataLength - 1] != 0)
@@ -203,7 +203,7 @@ namespace Meltazo.Encoders.UsbDongle
                 //create new array, for each frame
                 byte[] data = new byte[e.Length];
 
-                if (e[0] == 0x02)
+                if (e[0] == (byte)SerialFrameCommand.RequestLinData)
                 {
                     for (int i = 0; i < data.Length - 1; i++)
                     {
