@@ -90,16 +90,16 @@ namespace Meltazo.Encoders.ProtocolManager
 				//so see if GetportNames contains port name in question
 			if(serialPort ==null)
 			{
-					bool portName=false;
+					bool portFound=false;
 					string[] comPortsFound = SerialPort.GetPortNames();
 					foreach (string comPortNameFound in comPortsFound)
 					{
 						if (comPortNameFound == comPortToOpen) {
-							portName = true;
+							portFound = true;
 							break;
 						}
 					}
-					if (portName)
+					if (portFound)
 					{
 						serialPort = new SerialPort(comPortToOpen,
 							ProtocolSettings.Default.SerialPortBaudRate,

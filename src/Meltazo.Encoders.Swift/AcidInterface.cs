@@ -43,14 +43,14 @@ namespace Meltazo.Encoders.Swift
             byte[] lincommand, reply;
             bool commsOK = false;
             bool errorResponse = true;
-            int errorType = 0;
+            int responseCount = 0;
 
             //Send request for V1 ADC
             lincommand = CreateReadLinCommand(ReadVXInputFrameID, (byte)LinDataFieldLength.ThreeByte);
             commsOK = SendReadLinFrame(lincommand);
 
             //Get response
-            reply = ReadDataField(out errorType, out errorResponse);            
+            reply = ReadDataField(out responseCount, out errorResponse);            
             
             //V1ADC is 10bits. 2 bits are stored where the RM LED bits were, and 8 bits are stored where the old offset bits were
             int MSB = (reply[1] & 0x03) << 8;

@@ -28,10 +28,10 @@ namespace Meltazo.Encoders.UsbDongle
             bool success = SendStreamingFrame(StreamOperation.Load, data);
 
             //get the success flag.
-            bool timeout = ReadErrorResponse(ref Errorflag);
+            bool responseRead = ReadErrorResponse(ref Errorflag);
 
             //if we had a stream write issue return false
-            return (success && (timeout != false && Errorflag == StreamErrors.NoError));
+            return (success && (responseRead != false && Errorflag == StreamErrors.NoError));
         }
 
         // Sends a streaming frame to the USB dongle.

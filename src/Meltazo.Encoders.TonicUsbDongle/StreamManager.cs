@@ -113,16 +113,16 @@ namespace Meltazo.Encoders.UsbDongle
         public bool ClearStreamingCommands()
         {
             StreamErrors error = StreamErrors.NoError;
-            bool readError = false;
+            bool responseRead = false;
 
             bool success = streamLoader.SendStreamingFrame(StreamOperation.Reset, null);
             
             if (success == true)
             {
-                readError = streamLoader.ReadErrorResponse(ref error);
+                responseRead = streamLoader.ReadErrorResponse(ref error);
             }
 
-            return (readError == true) && (error == StreamErrors.NoError);
+            return (responseRead == true) && (error == StreamErrors.NoError);
         }
 
         // Reads the streaming data returned from the USB dongle.
