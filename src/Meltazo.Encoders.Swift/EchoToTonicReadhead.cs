@@ -12,7 +12,7 @@ namespace Meltazo.Encoders.Swift
 
         protected override byte[] CreateWriteLinCommand(byte frameID, byte[] data)
         {
-            byte[] linCommand = new byte[data.Length];
+            byte[] linCommand;
             linCommand = base.CreateWriteLinCommand(frameID, data);
             byte[] echoFrame = CreateTonicEchoFrame(linCommand);
 

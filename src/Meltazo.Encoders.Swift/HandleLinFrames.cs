@@ -71,7 +71,7 @@ namespace Meltazo.Encoders.Swift
         /// <returns></returns>
         public byte[] ReadDataField(out int receivedDataLength, out bool frameError)
         {
-            byte[] responseData = new byte[20];
+            byte[] responseData;
 
             //Pass call onto linBus manager            
             responseData = linBusComs.ReadDataField(out receivedDataLength, out frameError);

@@ -383,7 +383,6 @@ namespace Meltazo.Encoders.Swift
         {
             bool linCommsStatus = false;
             bool calculationSuccessful = false;
-            bool found = false;
             bool interpolationFound = false;
             int trackStepSize = 0;
             interpolationFactor = 0;

@@ -128,8 +128,7 @@ namespace Meltazo.Encoders.UsbDongle
         // Reads the streaming data returned from the USB dongle.
         private byte[] ReadStreamingData(out int receivedDataLength, out bool noComsError)
         {
-            // Allocate memory for streaming data.
-            byte[] retData = new byte[20];
+            byte[] retData;
 
             //Defaults
             bool outRetTimerTimeout = true;
